@@ -1,5 +1,5 @@
 using System.Drawing;
-using Localization;
+using StudentLocalization;
 
 namespace SoundDeviceManager
 {

@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using MixerControl;
 using D3DView;
-using Logger.LoggerClient;
+using Logger;
 using StudentLocalization;
 using System.Text;
 using System.Collections.Generic;
@@ -1441,7 +1441,8 @@ namespace SoundDeviceManager
                     {
                         AudioDevice assocDevice = mixer.GetAssociatedDevice(StudyAudioDevice.Playback);
                         device = (StudyAudioDevice)cboLoopback.Tag;
-                        cboLoopback.SelectedIndex = cboLoopback.Items.IndexOf(assocDevice);
+                        // The empty entry leaves no association; Mono's IndexOf throws on null.
+                        cboLoopback.SelectedIndex = (assocDevice == null) ? -1 : cboLoopback.Items.IndexOf(assocDevice);
                     }
                 }
             }

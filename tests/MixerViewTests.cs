@@ -6,12 +6,17 @@ using Xunit;
 
 namespace Tests
 {
-    public class MixerViewTests
+    public class MixerViewTests : System.IDisposable
     {
         public MixerViewTests()
         {
             File.Delete(Ui.Config);
             File.Delete(Application.StartupPath + "/SoundDeviceManager.lang");
+        }
+
+        public void Dispose()
+        {
+            Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(frmMain.REGISTRY_SHARED_COMPONENTS);
         }
 
         [Fact]

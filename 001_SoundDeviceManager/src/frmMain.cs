@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 using AudioTester;
 using Microsoft.Win32;
@@ -76,13 +77,21 @@ namespace SoundDeviceManager
             {
                 wizard.MixerView = mixerView;
                 wizard.LOCAL = m_LOCAL;
+                // The wizard refuses by throwing from its Load, which reaches the thread exception
+                // handler: the refusal is shown as a message and the wizard closed.
+                ThreadExceptionEventHandler refused = delegate(object s, ThreadExceptionEventArgs a)
+                {
+                    wizard.Close();
+                    MessageBox.Show(this, a.Exception.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                };
+                Application.ThreadException += refused;
                 try
                 {
                     wizard.ShowDialog(this);
                 }
-                catch (Exception ex)
+                finally
                 {
-                    MessageBox.Show(this, ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    Application.ThreadException -= refused;
                 }
             }
         }

@@ -211,6 +211,7 @@ namespace SoundDeviceManager
             btnNext.Location = new Point(250, btnTestClose.Top);
             btnPrev.Location = new Point(btnNext.Left - btnPrev.Width - 5, btnTestClose.Top);
             btnPrev.Enabled = false;
+            btnNext.Enabled = testDevices.Count > 1;
 
             lblStatus.Location = new Point(10, (lblStatus.Parent.Height - lblStatus.Height) / 2);
             lblStatus.Visible = true;

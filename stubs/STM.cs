@@ -33,7 +33,10 @@ namespace STM.Objects
 
     public class UserInfo
     {
-        public string IP;
+        /// <summary>
+        /// Empty for a user known only from another user's item.
+        /// </summary>
+        public string IP = "";
     }
 
     public interface IStateList

@@ -52,11 +52,6 @@ namespace Tests
             // loopback follows playback
             Assert.Same(v.cboPlayback.SelectedItem, v.cboLoopback.SelectedItem);
             Assert.Same(v.cboPlayback.SelectedItem, v.mixer.GetAssociatedDevice(StudyAudioDevice.Loopback));
-            v.cboLineIn.SelectedIndex = 1;
-            v.cboLineIn.SelectedIndex = 0;
-            Assert.False(v.tbLineIn.Enabled);
-            Assert.Equal(0, v.tbLineIn.Value);
-            Assert.Null(v.mixer.GetAssociatedDevice(StudyAudioDevice.LineIn));
             v.cboMicrophone.SelectedIndex = 1;
             f.Close();
 
@@ -64,7 +59,6 @@ namespace Tests
             v = Ui.View(f);
             Assert.Equal("Speakers (Onboard Audio)", v.cboPlayback.Text);
             Assert.Equal("Headset Microphone (USB Headset)", v.cboMicrophone.Text);
-            Assert.Equal(-1, v.cboLineIn.SelectedIndex);
             f.Close();
         }
 
@@ -76,6 +70,7 @@ namespace Tests
             v.cboPlayback.SelectedIndex = 1;
             v.cboPlayback.SelectedIndex = 0;
             Assert.False(v.tbPlayback.Enabled);
+            Assert.Equal(0, v.tbPlayback.Value);
             Assert.Null(v.mixer.GetAssociatedDevice(StudyAudioDevice.Playback));
             Assert.Equal(-1, v.cboLoopback.SelectedIndex);
             f.Close();

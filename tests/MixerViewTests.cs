@@ -112,6 +112,10 @@ namespace Tests
             bool muted = true;
             v.mixer.GetSidetoneMute(ref muted);
             Assert.False(muted);
+            v.tbSidetone.Value = 30;
+            typeof(MixerView).GetMethod("tbSidetone_Scroll", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(v, new object[] { v.tbSidetone, null });
+            Assert.Contains("SidetoneVolume=0.3", File.ReadAllText(Ui.Config));
             v.cboPlayback.SelectedIndex = 2;
             Ui.Idle(100);
             Assert.False(chk.Enabled);

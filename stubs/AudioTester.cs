@@ -196,7 +196,7 @@ namespace AudioTester
     public class ExternalInputControl
     {
         internal readonly string Name;
-        public float Gain { get; private set; }
+        private float gain;
 
         internal ExternalInputControl(string name)
         {
@@ -205,7 +205,7 @@ namespace AudioTester
 
         public void setGain(float gain)
         {
-            Gain = gain;
+            this.gain = gain;
         }
     }
 

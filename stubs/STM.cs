@@ -2,7 +2,8 @@
 // given, at the port in the STM_PORT environment variable (default 7788), and applies each line
 // the server sends as one state change:
 //   SetState|RemoveState <classroom> <user> <ip> <property> [<value>]
-// where a value @name is that user's item. SetState calls are written back as one line each.
+// where a value @name is that user's item. A RemoveState without a value hands on the value being
+// removed (that user's stored value of the property). SetState calls are written back as one line each.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -330,7 +331,7 @@ namespace STM
             }
             User user = GetUser(p[2]);
             user.Info.IP = p[3];
-            object value = null;
+            object value = (operation == StateOperation.RemoveState) ? user.GetProperty(p[4]) : null;
             if (p.Length == 6)
             {
                 value = p[5].StartsWith("@") ? (object)GetUser(p[5].Substring(1)) : p[5];

@@ -132,7 +132,7 @@ namespace Tests
             Assert.Null(Next(300));
 
             // a removal frees the port and re-sends to those left
-            Send("RemoveState room1 alice 127.0.0.2 Audio/c1/ConnectionType UNICAST");
+            Send("RemoveState room1 alice 127.0.0.2 Audio/c1/ConnectionType");
             Assert.Equal(Push("bob", "Audio/c1", "127.0.0.3:5062", 5063), Next());
             Assert.Equal(Push("carol", "Audio/c1", "127.0.0.2:5063", 5062), Next());
             Send("SetState room1 dave 127.0.0.2 Audio/c1/ConnectionType UNICAST");

@@ -206,6 +206,20 @@ namespace Tests
             Assert.Null(v.mixer);
             Assert.Null(Ui.Get<System.Threading.Thread>(v, "deviceRefreshThread"));
             Assert.True(v.cboPlayback.IsDisposed);
+
+            // closed while the configuration is still loading: the loader ends without a wait
+            f = new frmMain();
+            v = Ui.View(f);
+            object mixerLock = Ui.Get<object>(v.mixer, "sync");
+            System.Threading.ManualResetEvent held = new System.Threading.ManualResetEvent(false);
+            new System.Threading.Thread(() => { lock (mixerLock) { held.Set(); System.Threading.Thread.Sleep(500); } }).Start();
+            held.WaitOne();
+            f.Show();
+            Ui.Pump(() => Ui.Get<Panel>(v, "panelBG").Visible);
+            System.Diagnostics.Stopwatch closing = System.Diagnostics.Stopwatch.StartNew();
+            f.Close();
+            Assert.True(closing.ElapsedMilliseconds < 5000);
+            Assert.Null(v.mixer);
         }
     }
 }

@@ -162,6 +162,13 @@ namespace Tests
                  "SetState room1 alice 127.0.0.2 Audio/c1/Other UNICAST",
                  "SetState room1 alice 127.0.0.2 Audio/c1/ConnectionType");
             Assert.Null(Next(300));
+            // a member that turns to another type leaves
+            Send("SetState room1 alice 127.0.0.2 Audio/c1/ConnectionType UNICAST",
+                 "SetState room1 bob 127.0.0.3 Audio/c1/ConnectionType UNICAST");
+            Assert.Equal(Push("alice", "Audio/c1", "127.0.0.3:5062", 5062), Next());
+            Assert.Equal(Push("bob", "Audio/c1", "127.0.0.2:5062", 5062), Next());
+            Send("SetState room1 bob 127.0.0.3 Audio/c1/ConnectionType MULTICAST");
+            Assert.Equal(Push("alice", "Audio/c1", "", 5062), Next());
         }
 
         [Fact]

@@ -550,9 +550,10 @@ namespace SoundDeviceManager
             panelBG.HorizontalScroll.Enabled = false;
             panelBG.AutoScroll = true;
 
-            // Adds 40 px below the microphone section when it already runs past the visible area,
-            // leaving extra room at the end of the scroll range.
-            if (panelMicrophone.Bottom > panelBG.Height)
+            // Adds 40 px below the microphone section, the last one shown in the phone-system
+            // layout, when it already runs past the visible area, leaving extra room at the end of
+            // the scroll range.
+            if (phoneSystemMode == SystemConfiguration.PhoneSystemMode.UsePhoneSystem && panelMicrophone.Bottom > panelBG.Height)
             {
                 panelMicrophone.Height += 40;
             }
@@ -1136,6 +1137,10 @@ namespace SoundDeviceManager
         {
             stringSidetoneEnabled = LOCAL.GetString("CHK_SIDETONE_ENABLED", "Use sidetone");
             stringSidetoneDisabled = LOCAL.GetString("CHK_SIDETONE_DISABLED", "Use sidetone (Not available)");
+            if (chkSidetone != null)
+            {
+                chkSidetone.Text = chkSidetone.Enabled ? stringSidetoneEnabled : stringSidetoneDisabled;
+            }
 
             if (lblPlayback != null)
             {
@@ -1533,23 +1538,25 @@ namespace SoundDeviceManager
         /// Hides the page first, then waits up to 10 s for the loading thread and aborts it if it
         /// is still running. Next it closes any open tester channels and disposes the views and
         /// controls, and finally disposes the mixer. The lock pairs with the one at the end of
-        /// UpdateDevicesAndUI, so the thread field is never cleared by both at once.
+        /// UpdateDevicesAndUI, so the thread field is never cleared by both at once; the join
+        /// waits outside it, since the thread takes it to finish.
         /// </summary>
         public void Dispose()
         {
             panelBG.Visible = false;
 
+            Thread loader;
             lock (deviceRefreshSync)
             {
-                if (deviceRefreshThread != null)
+                loader = deviceRefreshThread;
+                deviceRefreshThread = null;
+            }
+            if (loader != null)
+            {
+                // Join is not called on a thread that has already finished.
+                if (loader.IsAlive && !loader.Join(10000))
                 {
-                    // Join is not called on a thread that has already finished.
-                    if (deviceRefreshThread.IsAlive && !deviceRefreshThread.Join(10000))
-                    {
-                        deviceRefreshThread.Abort();
-                    }
-
-                    deviceRefreshThread = null;
+                    loader.Abort();
                 }
             }
 

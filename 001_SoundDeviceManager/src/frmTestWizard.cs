@@ -707,7 +707,7 @@ namespace SoundDeviceManager
 
                             m_TestState = TestState.Idle;
                             lblExtraInfo.Text = "";
-                            StopRecord();
+                            StopPlayback();
                         }
                         else
                         {
@@ -820,6 +820,9 @@ namespace SoundDeviceManager
         {
             if (disposing)
             {
+                // A run still active when the window closes ends with it.
+                StopRecord();
+                StopPlayback();
                 if (components != null)
                 {
                     components.Dispose();

@@ -159,7 +159,10 @@ namespace StudyServer
 
 		public void Dispose()
 		{
-			conferences.Clear();
+			lock (syncConferences)
+			{
+				conferences.Clear();
+			}
 			running = false;
 			exitDelayThread.Set();
 			// Gives the thread two delay periods to exit, then aborts it.
@@ -315,9 +318,10 @@ namespace StudyServer
 					value = states.Value.ToString();
 				}
 
-				// Only values reading UNICAST, in any letter case, reach the add or remove step. A
-				// null value counts as empty.
-				if (!value.ToUpperInvariant().Equals("UNICAST"))
+				// A SetState reading UNICAST, in any letter case, adds the member; a SetState of any
+				// other value, or a removal of UNICAST, removes it. A null value counts as empty.
+				bool unicast = value.ToUpperInvariant().Equals("UNICAST");
+				if (!unicast && operation != StateOperation.SetState)
 				{
 					return;
 				}
@@ -331,6 +335,11 @@ namespace StudyServer
 				ConferenceItem c;
 				if (!conferences.ContainsKey(conf))
 				{
+					// Another value for a conference that does not exist has no member to remove.
+					if (!unicast)
+					{
+						return;
+					}
 					c = new ConferenceItem(classroom, handlerTopic, conf);
 					conferences.Add(conf, c);
 				}
@@ -346,7 +355,7 @@ namespace StudyServer
 				// generated callback from STM
 				UserItem item = new UserItem(user);
 				// add user only if connect "netcast" was made
-				if (operation == StateOperation.SetState)
+				if (operation == StateOperation.SetState && unicast)
 				{
 					if (handlerTopic == Names._Audio &&
 						sts_hack_destuser != null)

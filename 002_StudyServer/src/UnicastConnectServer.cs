@@ -199,10 +199,10 @@ namespace StudyServer
 					// postpones the push.
 					double msPassed = (DateTime.Now - lastUpdate).TotalMilliseconds;
 					double wait = this.eventDelayTime - msPassed;
-					int mode = (update) ? (int)Math.Max(0, wait) : Timeout.Infinite;
+					int timeout = (update) ? (int)Math.Max(0, wait) : Timeout.Infinite;
 					// With nothing pending the wait is infinite. A negative remainder becomes 0,
 					// which times out at once.
-					int handle = WaitHandle.WaitAny(waitEvents, mode);
+					int handle = WaitHandle.WaitAny(waitEvents, timeout);
 					// event delay thread exit
 					if (handle == 0)
 					{
@@ -350,11 +350,11 @@ namespace StudyServer
 
 				// detect sts_hack, always pair audio with the p2p client
 				IUser sts_hack_destuser = (handlerTopic != Names._Audio) ? null :
-					GetDestUserForSTS_HACK((IUser)user, conf);
+					GetDestUserForSTS_HACK(user, conf);
 
 				// generated callback from STM
 				UserItem item = new UserItem(user);
-				// add user only if connect "netcast" was made
+				// add user only if connect "unicast" was made
 				if (operation == StateOperation.SetState && unicast)
 				{
 					if (handlerTopic == Names._Audio &&
@@ -379,16 +379,16 @@ namespace StudyServer
 			}
 		}
 
-		private static IUser GetDestUserForSTS_HACK(IUser user, String mcast)
+		private static IUser GetDestUserForSTS_HACK(IUser user, String conf)
 		{
 			if (((IStateListOwner)user).StateListInterface.GetProperty(
-				"Audio/" + mcast + "/STSHack") == null)
+				"Audio/" + conf + "/STSHack") == null)
 			{
 				return null;
 			}
 			try
 			{
-				IItem i = ((IStateListOwner)user).StateListInterface.GetProperty("Audio/" + mcast) as IItem;
+				IItem i = ((IStateListOwner)user).StateListInterface.GetProperty("Audio/" + conf) as IItem;
 				// The "Audio/<conf>" property must hold a user item; anything else yields null.
 				return (Types.IsUser(i)) ? (IUser)i : null;
 			}

@@ -32,12 +32,12 @@ namespace SoundDeviceManager
             m_LOCAL = new StudentLocalization.Localization(Path.Combine(Application.StartupPath, "SoundDeviceManager.lang"));
 
             bool devicesDisabled = false;
-            RegistryKey SDWZekey = Registry.LocalMachine.OpenSubKey(REGISTRY_SHARED_COMPONENTS + "\\SoundDeviceWizard", false);
-            if (SDWZekey != null)
+            RegistryKey wizardKey = Registry.LocalMachine.OpenSubKey(REGISTRY_SHARED_COMPONENTS + "\\SoundDeviceWizard", false);
+            if (wizardKey != null)
             {
-                phoneSystemMode = (int)SDWZekey.GetValue("PhoneSystemMode", phoneSystemMode);
-                devicesDisabled = (int)SDWZekey.GetValue("DevicesDisabled", 0) != 0;
-                SDWZekey.Close();
+                phoneSystemMode = (int)wizardKey.GetValue("PhoneSystemMode", phoneSystemMode);
+                devicesDisabled = (int)wizardKey.GetValue("DevicesDisabled", 0) != 0;
+                wizardKey.Close();
             }
 
             Text = m_LOCAL.GetString("APP_TITLE", "Brightline Sound Device Manager");

@@ -141,10 +141,10 @@ namespace SoundDeviceManager
 
             // If the key is missing, or InstalledProduct holds anything but the one product code
             // checked, the default logo is shown. A missing value reads as "Study".
-            RegistryKey SDWZekey = Registry.LocalMachine.OpenSubKey(frmMain.REGISTRY_SHARED_COMPONENTS + "\\SoundDeviceWizard", false);
-            if (SDWZekey != null)
+            RegistryKey wizardKey = Registry.LocalMachine.OpenSubKey(frmMain.REGISTRY_SHARED_COMPONENTS + "\\SoundDeviceWizard", false);
+            if (wizardKey != null)
             {
-                if ((string)SDWZekey.GetValue("InstalledProduct", "Study") == "FTE")
+                if ((string)wizardKey.GetValue("InstalledProduct", "Study") == "FTE")
                 {
                     picLogo.Visible = false;
                     picCompanyLogoFTE.Visible = true;
@@ -155,7 +155,7 @@ namespace SoundDeviceManager
                     picLogo.Visible = true;
                 }
 
-                SDWZekey.Close();
+                wizardKey.Close();
             }
             else
             {
@@ -392,10 +392,10 @@ namespace SoundDeviceManager
         {
             // This is the same registry test as in Load. The matching product code swaps a word in
             // the localized title.
-            RegistryKey SDWZekey = Registry.LocalMachine.OpenSubKey(frmMain.REGISTRY_SHARED_COMPONENTS + "\\SoundDeviceWizard", false);
-            if (SDWZekey != null)
+            RegistryKey wizardKey = Registry.LocalMachine.OpenSubKey(frmMain.REGISTRY_SHARED_COMPONENTS + "\\SoundDeviceWizard", false);
+            if (wizardKey != null)
             {
-                if ((string)SDWZekey.GetValue("InstalledProduct", "Study") == "FTE")
+                if ((string)wizardKey.GetValue("InstalledProduct", "Study") == "FTE")
                 {
                     this.Text = LOCAL.GetString("APP_TITLE", "Brightline Sound Device Manager").Replace("Brightline", "Harborview Labs");
                 }
@@ -404,7 +404,7 @@ namespace SoundDeviceManager
                     this.Text = LOCAL.GetString("APP_TITLE", "Brightline Sound Device Manager");
                 }
 
-                SDWZekey.Close();
+                wizardKey.Close();
             }
             else
             {

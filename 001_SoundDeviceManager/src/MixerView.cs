@@ -77,17 +77,17 @@ namespace SoundDeviceManager
             ttip.ShowAlways = true;
             ttip.UseFading = false;
 
-            // Section background colours alternate through iid++ % 2: playback gets the light
-            // tint, microphone the panel default, line-in the tint again, and loopback the
+            // Section background colours alternate through sectionIndex++ % 2: playback gets the
+            // light tint, microphone the panel default, line-in the tint again, and loopback the
             // default.
             Color[] rgb ={ Color.FromArgb(242, 250, 253), panelBG.BackColor };
-            int iid = 0;
+            int sectionIndex = 0;
 
             #region Playback
 
             panelPlayback = new Panel();
             panelPlayback.Parent = panelBG;
-            panelPlayback.BackColor = rgb[iid++ % 2];
+            panelPlayback.BackColor = rgb[sectionIndex++ % 2];
 
             lblPlayback = new Label();
             lblPlayback.Parent = panelPlayback;
@@ -307,7 +307,7 @@ namespace SoundDeviceManager
 
             panelMicrophone = new Panel();
             panelMicrophone.Parent = panelBG;
-            panelMicrophone.BackColor = rgb[iid++ % 2];
+            panelMicrophone.BackColor = rgb[sectionIndex++ % 2];
             panelMicrophone.Location = new Point(0, bottomThreshold + 5);
 
             lblMicrophone = new Label();
@@ -433,7 +433,7 @@ namespace SoundDeviceManager
 
             panelLineIn = new Panel();
             panelLineIn.Parent = panelBG;
-            panelLineIn.BackColor = rgb[iid++ % 2];
+            panelLineIn.BackColor = rgb[sectionIndex++ % 2];
             panelLineIn.Location = new Point(0, bottomThreshold + 5);
 
             lblLineIn = new Label();
@@ -483,7 +483,7 @@ namespace SoundDeviceManager
 
             panelLoopback = new Panel();
             panelLoopback.Parent = panelBG;
-            panelLoopback.BackColor = rgb[iid++ % 2];
+            panelLoopback.BackColor = rgb[sectionIndex++ % 2];
             panelLoopback.Location = new Point(0, bottomThreshold + 5);
 
             lblLoopback = new Label();
